@@ -435,9 +435,9 @@ namespace ClimateStudio.IFC
             // isConcrete and isMasonry.
             bool isConcrete = m.Contains("concrete") || m.Contains("cast-in") || m.Contains("cast in");
             bool isMasonry = m.Contains("brick") || m.Contains("masonry") || m.Contains("block") || m.Contains("stone");
-            // "stud" counts as timber, so a name such as "steel stud" also takes the timber
-            // branch.
-            bool isTimber = m.Contains("timber") || m.Contains("wood") || m.Contains("lumber") || m.Contains("stud");
+            // "stud" counts as timber unless the name says steel or metal, so "steel stud" is not
+            // given a timber-frame construction.
+            bool isTimber = m.Contains("timber") || m.Contains("wood") || m.Contains("lumber") || (m.Contains("stud") && !m.Contains("steel") && !m.Contains("metal"));
 
             // Timber is checked first, so "timber on concrete" on an external wall or roof
             // resolves to a timber construction.

@@ -77,6 +77,7 @@ namespace ClimateStudio.IFC.Tests
         [InlineData("IfcWall", "Walls", true, "Brick", "Masonry wall with exterior insulation")]
         [InlineData("IfcWall", "Walls", false, "Timber", "Timber frame partition")]
         [InlineData("IfcWall", "Walls", false, "Concrete", null)]
+        [InlineData("IfcWall", "Walls", true, "Steel stud", null)]
         [InlineData("IfcRoof", "Roofs", false, "Wood", "Timber frame roof with exterior insulation")]
         [InlineData("IfcRoof", "Roofs", false, "Concrete", "Concrete roof")]
         [InlineData("IfcSlab", "Floors/Slabs", false, "Cast in place concrete", "Concrete slab floor")]
