@@ -77,7 +77,8 @@ namespace ClimateStudio.IFC.Tests
     <IfcCurtainWall id='20'><IfcMember id='21'/></IfcCurtainWall><IfcMember id='30'/><IfcSpace id='40' LongName='Hall'/>
   </IfcBuildingStorey></decomposition></ifc>");
             var meshes = new Dictionary<string, CS3Mesh> { ["W"] = new CS3Mesh() };
-            List<IfcElementData> rows = IfcXmlParser.Parse(path, meshes, new List<string> { "IfcWall", "IfcMember", "IfcBuildingElementPart", "IfcSpace" });
+            var include = new List<string> { "IfcWall", "IfcMember", "IfcBuildingElementPart", "IfcSpace" };
+            List<IfcElementData> rows = IfcXmlParser.Parse(path, meshes, include);
             File.Delete(path);
 
             Assert.Equal(new[] { 10, 11, 12, 21, 30, 40 }, rows.Select(r => r.StepId));
@@ -88,7 +89,8 @@ namespace ClimateStudio.IFC.Tests
             Assert.Equal(new[] { "Walls", "Walls", "Walls", "CurtainWallFrame", "Columns", null }, rows.Select(r => r.Category));
             Assert.Equal("Hall", rows[5].Properties["LongName"]);
             Assert.Null(rows[5].Mesh);
-            Assert.Empty(IfcXmlParser.Parse(path, meshes, new List<string>()));
+            // The file is gone by now, so the same include list gives no rows.
+            Assert.Empty(IfcXmlParser.Parse(path, meshes, include));
         }
     }
 }
