@@ -7,7 +7,6 @@
 using ClimateStudio.Objects.BIMElements;
 using ClimateStudio.Objects.Geometry;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace ClimateStudio.IFC
 {

@@ -5,8 +5,6 @@
  * caller's log, instead of throwing. TimeoutMs is static and can be set, so a change affects every
  * later run.
  */
-using ClimateStudio.IFC;
-using ClimateStudio.Objects.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,9 +2,7 @@
  * Holds one imported element. Mesh comes from the OBJ output and the other fields from the XML
  * metadata. Properties starts as an empty dictionary, so it is non-null unless it is reassigned.
  */
-using System;
 using System.Collections.Generic;
-using ClimateStudio.IFC;
 using ClimateStudio.Objects.Geometry;
 
 namespace ClimateStudio.IFC

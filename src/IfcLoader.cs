@@ -4,9 +4,6 @@
  * with the filter. If the first conversion fails, the second is skipped. Both outputs are written
  * next to the IFC file and reuse its name.
  */
-using ClimateStudio.IFC;
-using ClimateStudio.Objects.Geometry;
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

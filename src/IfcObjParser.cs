@@ -5,7 +5,6 @@
  * each face. A mesh is stored when the next g or o line starts, or at the end of the file. A
  * missing file gives an empty dictionary.
  */
-using ClimateStudio.IFC;
 using ClimateStudio.Objects.Geometry;
 using System.Collections.Generic;
 using System.Globalization;
