@@ -43,7 +43,7 @@ namespace ClimateStudio.IFC
                 // The zero member is skipped because HasFlag is true for zero on any value. Names
                 // come out in Enum.GetValues order, which is ascending by value, so IfcDoor |
                 // IfcWall yields each name once in that order.
-                if ((long)x != 0 && types.HasFlag(x))
+                if (x != IfcEntityType.None && types.HasFlag(x))
                 {
                     yield return x.ToString();
                 }

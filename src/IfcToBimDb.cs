@@ -172,7 +172,7 @@ namespace ClimateStudio.IFC
 
                 // The bounding box is read from the mesh after any unit scaling, so minZ is in the
                 // scaled units.
-                var bb = ((CS3RenderPrimitive)e.Mesh).GetBoundingBox();
+                var bb = e.Mesh.GetBoundingBox();
                 rooms.Add((room, geom, bb.Min.Z));
             }
 
@@ -255,10 +255,9 @@ namespace ClimateStudio.IFC
             // A space is consumed as a Room in BuildRoomLevels rather than turned into a
             // GeometryLayer, so it gets a dedicated code of its own.
             if (e.IfcType == "IfcSpace") return SpaceFilterCategory;
-            CS3PreBuiltCategories category;
             // An unmapped element gets NoFilterCategory, the same value that TryMapCategory writes
             // on failure.
-            return TryMapCategory(e, out category) ? category : NoFilterCategory;
+            return TryMapCategory(e, out CS3PreBuiltCategories category) ? category : NoFilterCategory;
         }
 
         /// <summary>The IFC entity types that can hold the selected Climate Studio categories.</summary>
